@@ -515,53 +515,53 @@ namespace BelteVia
         {
             App app = Application.Current as App;
             //The demo data.
-            string demoData = "[{'SeatCode':'arhk_0_011', 'Building':'arhk', 'Floor':0, 'Coordinate':'92,73', " +
-                " 'User':'jane.doe@company.example'},\r\n" +
-                "{'SeatCode':'arhk_0_021', 'Building':'arhk', 'Floor':0, 'Coordinate':'92,106', 'Begin':'','End':'', " +
-                " 'User':'jane.doe@company.example'},\r\n" +
-                "{'SeatCode':'arhk_0_001', 'Building':'arhk', 'Floor':0, 'Coordinate':'130,73', 'Begin':'2013/9/11','End':'2013/12/11', " +
-                " 'User':'jane.doe@company.example'},\r\n" +
-                "{'SeatCode':'arhk_0_002', 'Building':'arhk', 'Floor':0, 'Coordinate':'130,106', 'Begin':'','End':'', " +
-                " 'User':'jane.doe@company.example'},\r\n" +
-                "{'SeatCode':'arhk_0_003', 'Building':'arhk', 'Floor':0, 'Coordinate':'92,152', " +
-                "'Begin':'2013/11/11','End':'2013/12/21', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_0_004', 'Building':'arhk', 'Floor':0, 'Coordinate':'122,152', " +
-                "'Begin':'2013/4/11','End':'2013/10/11', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_0_005', 'Building':'arhk', 'Floor':0, 'Coordinate':'12,125', " +
-                "'Begin':'2013/11/11','End':'2014/2/11', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_0_006', 'Building':'arhk', 'Floor':0, 'Coordinate':'40,125', " +
-                "'Begin':'2013/3/11','End':'2013/12/19', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_0_007', 'Building':'arhk', 'Floor':0, 'Coordinate':'12,152', " +
-                "'Begin':'2013/11/11','End':'2013/11/30', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_001', 'Building':'arhk', 'Floor':1, 'Coordinate':'95,100', " +
-                "'Begin':'2013/8/1','End':'2013/12/25', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_002', 'Building':'arhk', 'Floor':1, 'Coordinate':'120,100', " +
-                "'Begin':'2013/8/1','End':'2013/10/25', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_003', 'Building':'arhk', 'Floor':1, 'Coordinate':'95,127', " +
-                "'Begin':'2013/8/1','End':'2013/11/25', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_004', 'Building':'arhk', 'Floor':1, 'Coordinate':'120,127', " +
-                "'Begin':'2013/8/1','End':'2013/12/2', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_005', 'Building':'arhk', 'Floor':1, 'Coordinate':'95,149', " +
-                "'Begin':'2013/8/1','End':'2013/10/5', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_006', 'Building':'arhk', 'Floor':1, 'Coordinate':'120,149', " +
-                "'Begin':'2013/8/1','End':'2013/11/15', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_007', 'Building':'arhk', 'Floor':1, 'Coordinate':'95,175', " +
-                "'Begin':'2013/8/1','End':'2013/12/20', " +
-                " 'User':'jane.doe@company.example' },\r\n" +
-                "{'SeatCode':'arhk_1_008', 'Building':'arhk', 'Floor':1, 'Coordinate':'120,175', " +
-                "'Begin':'2013/8/1','End':'2013/11/20', " +
-                " 'User':'jane.doe@company.example' }\r\n]";
+            string demoData = "[{\"SeatCode\":\"arhk_0_011\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"92,73\", " +
+                " \"Employee\":\"jane.doe@company.example\"},\r\n" +
+                "{\"SeatCode\":\"arhk_0_021\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"92,106\", \"Begin\":\"\",\"End\":\"\", " +
+                " \"Employee\":\"jane.doe@company.example\"},\r\n" +
+                "{\"SeatCode\":\"arhk_0_001\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"130,73\", \"Begin\":\"2013/9/11\",\"End\":\"2013/12/11\", " +
+                " \"Employee\":\"jane.doe@company.example\"},\r\n" +
+                "{\"SeatCode\":\"arhk_0_002\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"130,106\", \"Begin\":\"\",\"End\":\"\", " +
+                " \"Employee\":\"jane.doe@company.example\"},\r\n" +
+                "{\"SeatCode\":\"arhk_0_003\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"92,152\", " +
+                "\"Begin\":\"2013/11/11\",\"End\":\"2013/12/21\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_0_004\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"122,152\", " +
+                "\"Begin\":\"2013/4/11\",\"End\":\"2013/10/11\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_0_005\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"12,125\", " +
+                "\"Begin\":\"2013/11/11\",\"End\":\"2014/2/11\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_0_006\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"40,125\", " +
+                "\"Begin\":\"2013/3/11\",\"End\":\"2013/12/19\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_0_007\", \"Building\":\"arhk\", \"Floor\":0, \"Coordinate\":\"12,152\", " +
+                "\"Begin\":\"2013/11/11\",\"End\":\"2013/11/30\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_001\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"95,100\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/12/25\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_002\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"120,100\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/10/25\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_003\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"95,127\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/11/25\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_004\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"120,127\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/12/2\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_005\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"95,149\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/10/5\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_006\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"120,149\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/11/15\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_007\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"95,175\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/12/20\", " +
+                " \"Employee\":\"jane.doe@company.example\" },\r\n" +
+                "{\"SeatCode\":\"arhk_1_008\", \"Building\":\"arhk\", \"Floor\":1, \"Coordinate\":\"120,175\", " +
+                "\"Begin\":\"2013/8/1\",\"End\":\"2013/11/20\", " +
+                " \"Employee\":\"jane.doe@company.example\" }\r\n]";
 
             // Demo mode parses the embedded JSON at once. Otherwise the data arrives later in
             // downloader_OpenReadCompleted, and nothing is drawn until a redraw happens.
