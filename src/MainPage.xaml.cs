@@ -270,16 +270,16 @@ namespace BelteVia
 
         private void FloorDaigram_ImageOpened(object sender, RoutedEventArgs e)
         {
-            // Sizes the canvas to the image in pixels, then makes the parent match cvFloor. The
+            // Sizes the canvas to the image in pixels, then makes the parent match it. The
             // sizes saved in the last two lines are the 100% baseline for ResizeCanvas.
             _currentCanvas.Height = _daigram.PixelHeight;
             _currentCanvas.Width = _daigram.PixelWidth;
             Canvas cv = _currentCanvas.Parent as Canvas;
-            cv.Height = cvFloor.Height;
-            cv.Width = cvFloor.Width;
+            cv.Height = _currentCanvas.Height;
+            cv.Width = _currentCanvas.Width;
 
-            _daigramOriginalHeight = cvResizeFloor.Height;
-            _daigramOriginalWidth = cvResizeFloor.Width;
+            _daigramOriginalHeight = cv.Height;
+            _daigramOriginalWidth = cv.Width;
         }
 
         /// <summary>
@@ -600,6 +600,7 @@ namespace BelteVia
             if (e.Error == null)
             {
                 _bookingList = LoadSeatBookingFromStream(e.Result);
+                e.Result.Close();
             }
             else
             {
@@ -637,9 +638,9 @@ namespace BelteVia
             StringBuilder sb = new StringBuilder();
             foreach (string key in content.Keys) 
             {
-                // Keys and values are joined without URL encoding. The JSON in "newbooking" is
-                // sent as it is.
-                sb.Append(string.Format("{0}={1}&", key, content[key]));
+                // Values are URL-encoded, as the form content type asks, so "+", "&" or "=" in the
+                // JSON in "newbooking" reach the server unchanged.
+                sb.Append(string.Format("{0}={1}&", key, HttpUtility.UrlEncode(content[key])));
             }
             // remove trailing ampersand
             sb.Remove(sb.Length - 1, 1);
@@ -690,7 +691,18 @@ namespace BelteVia
                 
             // EndGetResponse runs off the UI thread. The body is read and the event raised inside
             // BeginInvoke, so handlers can touch the UI.
-            var response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+            }
+            catch (WebException ex)
+            {
+                // An error status or an unreachable server ends here. The message is shown on the
+                // UI thread; the picks stay and the page is not submitted.
+                this.Dispatcher.BeginInvoke(() => MessageBox.Show(ex.Message));
+                return;
+            }
 
             //Write response to UI thread
             this.Dispatcher.BeginInvoke(() => 
@@ -699,6 +711,8 @@ namespace BelteVia
                 var reader = new StreamReader(stream);
 
                 _responseText = reader.ReadToEnd();
+                reader.Close();
+                response.Close();
                 // Raise the event by using the () operator.
                 SubmitCompleted(this, new EventArgs());
 
@@ -825,6 +839,12 @@ namespace BelteVia
 
         private bool CanAddNewBooking(SeatBooking booking, DateTime? newBegin, DateTime? newEnd)
         {
+            // A cleared date picker gives no date. The checks below and AddNewBooking need both.
+            if (!newBegin.HasValue || !newEnd.HasValue)
+            {
+                MessageBox.Show("Please choose starting date and end date.");
+                return false;
+            }
             //Check booking count
             if (_myBooking.Count == 3)
             {

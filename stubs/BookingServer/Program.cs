@@ -80,7 +80,7 @@ namespace BookingServer
             {
                 body = reader.ReadToEnd();
             }
-            // BeginSubmit writes "newbooking=<json>" without URL encoding.
+            // BeginSubmit writes "newbooking=<json>", the JSON URL-encoded.
             int equals = body.IndexOf('=');
             if (equals < 0)
             {
@@ -90,7 +90,7 @@ namespace BookingServer
             List<SeatBooking> bookings;
             try
             {
-                bookings = JsonSerializer.Deserialize<List<SeatBooking>>(body.Substring(equals + 1));
+                bookings = JsonSerializer.Deserialize<List<SeatBooking>>(WebUtility.UrlDecode(body.Substring(equals + 1)));
             }
             catch (JsonException e)
             {
