@@ -463,15 +463,15 @@ namespace BelteVia
                 scaleTransform = new ScaleTransform();
             // The current scale is held as a whole percentage. For example, ScaleX 1.0 gives 100,
             // and +10 gives 110.
-            int oldSize = Convert.ToInt32(scaleTransform.ScaleX * 100d) + addedPercentage;
+            int newSize = Convert.ToInt32(scaleTransform.ScaleX * 100d) + addedPercentage;
             // Allowed range is 70% to 200%. A step that would leave that range only shows a
             // message, and the scale is left unchanged.
-            if (oldSize <= 69)//Mix size limit 70% size
+            if (newSize <= 69)//Mix size limit 70% size
                 MessageBox.Show("It's mix size.");
-            else if (oldSize >= 201)//Max size limit 200% size
+            else if (newSize >= 201)//Max size limit 200% size
                 MessageBox.Show("It's max size.");
             else
-                ResizeCanvas(scaleTransform, oldSize);
+                ResizeCanvas(scaleTransform, newSize);
         }
 
         private void ResizeCanvas(ScaleTransform scale, int newSize)
@@ -796,8 +796,8 @@ namespace BelteVia
             if (label == null || label.Parent as StackPanel == null || ((StackPanel)label.Parent).Tag == null)
                 return;
             // Unselected the seat from data
-            StackPanel rect = label.Parent as StackPanel;
-            SeatBooking booking = rect.Tag as SeatBooking;
+            StackPanel row = label.Parent as StackPanel;
+            SeatBooking booking = row.Tag as SeatBooking;
             CancelBooking(booking.SeatCode);
             label.Background = new SolidColorBrush(_aliceBlue);
         }
