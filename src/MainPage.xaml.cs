@@ -478,7 +478,7 @@ namespace BelteVia
         {
             // newSize 110 gives a scale of 1.1. The parent canvas is then sized to the stored
             // original size times the scale, so the scroll area follows the zoom.
-            double calculatedScale = Math.Round(Convert.ToDouble(newSize) / 100d, 2);
+            double calculatedScale = Math.Round(newSize / 100d, 2);
             scale.ScaleX = calculatedScale;
             scale.ScaleY = calculatedScale;
             _currentCanvas.RenderTransform = scale;
@@ -761,7 +761,7 @@ namespace BelteVia
         private void cvFloor_MouseMove(object sender, MouseEventArgs e)
         {
             Point currentPoint = e.GetPosition(cvFloor);
-            labCoordinate.Content = String.Format("X:{0}, Y:{1}",Convert.ToInt32(currentPoint.X).ToString(), Convert.ToInt32(currentPoint.Y).ToString());
+            labCoordinate.Content = String.Format("X:{0}, Y:{1}",Convert.ToInt32(currentPoint.X), Convert.ToInt32(currentPoint.Y));
         }
 
         #region my booking table events
@@ -805,10 +805,9 @@ namespace BelteVia
         private void CancelBooking(string seatCode)
         {
             //Delete selected booking in the List
-            int i = _myBooking.Count - 1;
             // Walks backwards so RemoveAt does not shift entries that have not been checked yet.
             // Every entry with the seat code is removed.
-            for (int j = i; j > -1; j--)
+            for (int j = _myBooking.Count - 1; j > -1; j--)
             {
                 if (_myBooking[j].SeatCode == seatCode)
                     _myBooking.RemoveAt(j);
@@ -928,7 +927,6 @@ namespace BelteVia
         private string SetSeatToAndTooltip(SolidColorBrush brush)
         { //color gray and return tooltip text
             brush.Color = _red;
-            string tooltipText = "";
             return null;
         }
     }
